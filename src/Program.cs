@@ -4,12 +4,13 @@ using System.Text;
 using System.Data.SqlClient;
 using System.IO;
 using System.Data;
+using System.Configuration;
 namespace RP4Update
 {
     class Program
     {
 
-        private static string ConnectionString = "Data source=10.92.0.197;User ID=sa;Password=<password>;Initial Catalog=Rapid4New;Connection Timeout=600";
+        private static string ConnectionString = ConfigurationManager.ConnectionStrings["ConnectionString"].ConnectionString;
 
         static void Main(string[] args)
         {
