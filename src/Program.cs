@@ -16,7 +16,6 @@ namespace RP4Update
         {
             //Update from Footer.html f
 
-            args = new string[] { "Footer.html", "f"};
             string fileName = "";
             string itemtype = "";
             // With a wrong argument count the file name stays empty, so the path is just the

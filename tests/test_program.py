@@ -38,3 +38,18 @@ def test_footer_update(run):
     output, rows = run(PAGE, 'Footer.html', 'f')
     assert output.startswith('Success...............Updated')
     assert rows == [ROWS[0], (42, 'c42', PAGE), ROWS[2]]
+
+
+def test_body_update(run):
+    body = PAGE + '<p>text</p>\n' * 400
+    output, rows = run(body, 'Body.html', 'b')
+    assert output.startswith('Success...............Updated')
+    assert rows == [ROWS[0], (42, body, 'f42'), ROWS[2]]
+
+
+def test_errors_change_no_row(run):
+    for args in [('<p>no id</p>\n', 'Footer.html', 'f'), (PAGE, 'Footer.html', 'x'), (PAGE, 'Footer.html')]:
+        output, rows = run(*args)
+        assert output.strip() and 'Success' not in output
+        assert rows == ROWS
+    assert output.startswith(" Can't find the target file\n") and output.count('\n') == 2
