@@ -34,7 +34,8 @@ namespace RP4Update
             try
             {
 
-                SqlConnection connection = new SqlConnection(ConnectionString);
+                using (SqlConnection connection = new SqlConnection(ConnectionString))
+                {
                 connection.Open();
 
                 string sourceDirectory = Environment.CurrentDirectory;
@@ -65,7 +66,8 @@ namespace RP4Update
                          "  Where ID=@PageID");
                     }
 
-                    SqlCommand selectCommand = new SqlCommand();
+                    using (SqlCommand selectCommand = new SqlCommand())
+                    {
 
                     
                     SqlParameter SourceCode = new SqlParameter();
@@ -87,6 +89,8 @@ namespace RP4Update
                      selectCommand.Dispose();
                      connection.Close();
                      Console.WriteLine("Success...............Updated " );
+                    }
+                }
 
         }
             catch (Exception ex)
