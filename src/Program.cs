@@ -40,17 +40,17 @@ namespace RP4Update
 
                 string sourceDirectory = Environment.CurrentDirectory;
                 sourceDirectory = string.Format(sourceDirectory + "\\{0}", fileName);
-                string[] reader = System.IO.File.ReadAllLines(sourceDirectory);
+                string[] lines = System.IO.File.ReadAllLines(sourceDirectory);
                 // The whole file is read again as one string so it is stored exactly as written,
                 // line breaks included.
                 string allFileContent = System.IO.File.ReadAllText(sourceDirectory);
                 // Takes the first line mentioning the page ID. If no line has it, the result is
                 // null, the split below throws, and the catch prints that error.
-                string piece_ID = reader.Where(x => x.Trim().Contains("var $pageID")).FirstOrDefault();
+                string page_ID = lines.Where(x => x.Trim().Contains("var $pageID")).FirstOrDefault();
                     
                 // Splits at the first '=' only and strips quotes and semicolons, so "var $pageID =
                 // '42';" becomes " 42", leading space included, which is then sent as @PageID.
-                piece_ID = piece_ID.Split('=')[1].ToString().Replace("'", "").Replace(";", "");
+                page_ID = page_ID.Split('=')[1].ToString().Replace("'", "").Replace(";", "");
                 StringBuilder stringBuilder = new StringBuilder();
 
                 // Any item type other than "f" or "b" leaves the command text empty, so
@@ -66,7 +66,7 @@ namespace RP4Update
                          "  Where ID=@PageID");
                     }
 
-                    using (SqlCommand selectCommand = new SqlCommand())
+                    using (SqlCommand updateCommand = new SqlCommand())
                     {
 
                     
@@ -74,19 +74,19 @@ namespace RP4Update
                     SourceCode.ParameterName = "@Sourcecode";
                     SourceCode.SqlValue = allFileContent;
 
-                    selectCommand.Parameters.Add(SourceCode);
+                    updateCommand.Parameters.Add(SourceCode);
 
                     SqlParameter PageID = new SqlParameter();
                     PageID.ParameterName = "@PageID";
-                    PageID.SqlValue = piece_ID;
+                    PageID.SqlValue = page_ID;
 
-                    selectCommand.Parameters.Add(PageID);
+                    updateCommand.Parameters.Add(PageID);
 
-                     selectCommand.CommandText = stringBuilder.ToString();
-                     selectCommand.Connection = connection;
-                     selectCommand.ExecuteNonQuery();
+                     updateCommand.CommandText = stringBuilder.ToString();
+                     updateCommand.Connection = connection;
+                     updateCommand.ExecuteNonQuery();
 
-                     selectCommand.Dispose();
+                     updateCommand.Dispose();
                      connection.Close();
                      Console.WriteLine("Success...............Updated " );
                     }
