@@ -50,7 +50,7 @@ namespace RP4Update
                     
                 // Splits at the first '=' only and strips quotes and semicolons, so "var $pageID =
                 // '42';" becomes " 42", leading space included, which is then sent as @PageID.
-                page_ID = page_ID.Split('=')[1].ToString().Replace("'", "").Replace(";", "");
+                page_ID = page_ID.Split('=')[1].Replace("'", "").Replace(";", "");
                 StringBuilder stringBuilder = new StringBuilder();
 
                 // Any item type other than "f" or "b" leaves the command text empty, so
